@@ -1,0 +1,13 @@
+namespace VppMigrationTool.Util
+{
+    /// <summary>Indicates the type of status message</summary>
+    public enum State
+    {
+        /// <summary>Message about the progress</summary>
+        Info,
+        /// <summary>Warning messages</summary>
+        Warn,
+        /// <summary>Error message</summary>
+        Error
+    }
+}
