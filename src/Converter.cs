@@ -10,7 +10,6 @@ using System.Reflection;
 using EPiServer;
 using System.Configuration;
 using System.Threading;
-using EPiServer.Configuration;
 using EPiServer.Framework.Configuration;
 using VppMigrationTool.Util;
 

@@ -8,6 +8,8 @@ namespace VppMigrationTool.Util
         /// <summary>Warning messages</summary>
         Warn,
         /// <summary>Error message</summary>
-        Error
+        Error,
+        /// <summary>Message about a provider that was converted and removed from the site config</summary>
+        Success
     }
 }

@@ -81,8 +81,10 @@ namespace VppMigrationTool.Util
         {
             // Clearing the worker lets a later Write start a fresh worker with a new log file
             // name. Messages queued after the final drain but before this runs stay queued until
-            // that happens.
-            Converter.BGThread = null;
+            // that happens. It is cleared on the UI thread, after the last batch that DoWork posted
+            // there, so the Done handler's messages are always queued: a worker started for them
+            // would never see a done message, never end and refuse the next job.
+            SynchronizationContext.Post(state => Converter.BGThread = null, null);
         }
 
         private void bkgThread_DoWork(object sender, DoWorkEventArgs e)

@@ -18,11 +18,9 @@ using EPiServer.Web.Hosting;
 using log4net;
 using EPiServer.Framework.Blobs;
 using EPiServer.BaseLibrary.IO;
-using EPiServer.Util;
 using System.Collections.Concurrent;
 using System.Reflection;
 using EPiServer.Data;
-using EPiServer.Data.Entity;
 
 namespace VppMigrationTool.Util
 {
