@@ -9,6 +9,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web.Hosting;
 using EPiServer.Core;
+using EPiServer.DataAbstraction;
 using EPiServer.Security;
 using EPiServer.ServiceLocation;
 using EPiServer.Web.Hosting;
@@ -46,8 +47,8 @@ namespace EPiServer.Web
         public Type GetFirstMatching(string extension)
         {
             var wanted = extension.TrimStart('.').ToLowerInvariant();
-            return typeof(MediaData).Assembly.GetTypes()
-                .Where(t => typeof(MediaData).IsAssignableFrom(t) && !t.IsAbstract)
+            return ServiceLocator.Current.GetInstance<IContentTypeRepository>().List().Select(c => c.ModelType)
+                .Where(t => typeof(MediaData).IsAssignableFrom(t))
                 .FirstOrDefault(t => t.GetCustomAttributes(typeof(MediaExtensionsAttribute), false)
                     .Cast<MediaExtensionsAttribute>().Any(a => a.Extensions.Contains(wanted)));
         }
@@ -67,14 +68,10 @@ namespace EPiServer.Web
     public class PermanentFileLinkMapper
     {
         public static readonly PermanentFileLinkMapper Instance = new PermanentFileLinkMapper();
-        private readonly List<IFileResolver> _resolvers = new List<IFileResolver>();
 
+        /// <summary>The stand-in caches no file resolvers, so there is nothing to clear.</summary>
         public void ClearResolvers()
         {
-            lock (_resolvers)
-            {
-                _resolvers.Clear();
-            }
         }
     }
 }
