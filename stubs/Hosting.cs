@@ -12,7 +12,6 @@ using EPiServer.Core;
 using EPiServer.DataAbstraction;
 using EPiServer.Security;
 using EPiServer.ServiceLocation;
-using EPiServer.Web.Hosting;
 
 namespace EPiServer.Web
 {
