@@ -272,7 +272,7 @@ namespace VppMigrationTool
                     }
                     else
                     {
-                        statusWriter.Write(new StatusEventArgs(State.Success, String.Format(CultureInfo.InvariantCulture, "VirtualPathProvider named '{0}' had failures during conversion and is leaved in site config", providerStatus.Key), e.ConvertedItemInfo));
+                        statusWriter.Write(new StatusEventArgs(State.Error, String.Format(CultureInfo.InvariantCulture, "VirtualPathProvider named '{0}' had failures during conversion and is leaved in site config", providerStatus.Key), e.ConvertedItemInfo));
                     }
                 }
             }

@@ -60,6 +60,8 @@ namespace VppMigrationTool.Tests
         [Fact]
         public void KeepIdentity_and_KeepSummary_keep_the_files_guid_and_author_and_links_and_store_items_follow_it()
         {
+            string data = Path.Combine(_site, "App_Data", "database.txt");
+            File.WriteAllText(data, File.ReadAllText(data).Replace("\tNews", "\tAbout us"));
             Convert(new ConverterContext { KeepIdentity = true, KeepSummary = true, ContinueOnError = true });
 
             var report = Assert.IsType<GenericMedia>(FindGlobal("documents", "report.pdf"));
@@ -76,6 +78,10 @@ namespace VppMigrationTool.Tests
             var assets = Repository.Get<ContentAssetFolder>(page.ContentAssetsID);
             Assert.Equal(page.ContentGuid, assets.ContentOwnerID);
             Assert.NotNull(Repository.GetBySegment(assets.ContentLink, "brochure.pdf", NullLanguageSelector.Instance));
+            // a page of the same name gets an asset folder of its own
+            var namesake = Repository.Get<PageData>(new ContentReference(6));
+            Assert.NotEqual(page.ContentAssetsID, namesake.ContentAssetsID);
+            Assert.NotNull(Find(Repository.Get<ContentAssetFolder>(namesake.ContentAssetsID).ContentLink, "photos", "team.jpg"));
 
             var links = ServiceLocator.Current.GetInstance<ContentSoftLinkRepository>().List().ToList();
             Assert.Equal(report.ContentLink, links.Single(l => l.Url.Contains("7c9e6679")).ReferencedContentLink);
@@ -114,6 +120,12 @@ namespace VppMigrationTool.Tests
             Assert.Equal(0, context.ConvertedItemInfo.NumberOfFileData);
             Assert.Equal(7, _statuses.Count(s => s.State == State.Warn && s.Message.Contains("already exists")));
             Assert.Equal(documents.ContentLink, FindGlobal("documents").ContentLink);
+
+            // without KeepIdentity, and below a subfolder for each provider, files are found by their path
+            Convert(new ConverterContext { ContinueOnError = true, CreateRootFolderPerVpp = true });
+            var byPath = new ConverterContext { ContinueOnError = true, CreateRootFolderPerVpp = true };
+            ConvertAgain(byPath);
+            Assert.Equal(0, byPath.ConvertedItemInfo.NumberOfFileData);
         }
 
         [Fact]

@@ -54,21 +54,22 @@ namespace VppMigrationTool.Util
         public void Write(StatusEventArgs statusEventArgs)
         {
             // The worker is created lazily on the first Write after startup or after a previous
-            // run has completed.
-            if (Converter.BGThread == null)
+            // run has completed. The check is made under the lock, so threads that write at once
+            // start one worker between them.
+            lock (_syncObject)
             {
-                string fileName = Path.GetTempPath();
-
-                Converter.BGThread = new BackgroundWorker();
-                Converter.BGThread.DoWork += new DoWorkEventHandler(bkgThread_DoWork);
-                Converter.BGThread.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BGThread_RunWorkerCompleted);
-                Converter.BGThread.WorkerSupportsCancellation = true;
-                var now = DateTime.Now;
-                // Date parts are not zero-padded, so 9:05:07 contributes "957". The name has no
-                // folder, so it resolves against the current directory.
-                fileName = String.Format("MigratingVPP{0}{1}{2}{3}{4}{5}.log", now.Year.ToString(), now.Month.ToString(), now.Day.ToString(), now.Hour.ToString(), now.Minute.ToString(), now.Second.ToString());
-                lock (_syncObject)
+                if (Converter.BGThread == null)
                 {
+                    string fileName = Path.GetTempPath();
+
+                    Converter.BGThread = new BackgroundWorker();
+                    Converter.BGThread.DoWork += new DoWorkEventHandler(bkgThread_DoWork);
+                    Converter.BGThread.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BGThread_RunWorkerCompleted);
+                    Converter.BGThread.WorkerSupportsCancellation = true;
+                    var now = DateTime.Now;
+                    // Date parts are not zero-padded, so 9:05:07 contributes "957". The name has no
+                    // folder, so it resolves against the current directory.
+                    fileName = String.Format("MigratingVPP{0}{1}{2}{3}{4}{5}.log", now.Year.ToString(), now.Month.ToString(), now.Day.ToString(), now.Hour.ToString(), now.Minute.ToString(), now.Second.ToString());
                     if (!Converter.BGThread.IsBusy)
                         Converter.BGThread.RunWorkerAsync(fileName);
                 }
@@ -105,8 +106,13 @@ namespace VppMigrationTool.Util
                     }
 
                     // Each 100 ms poll writes at most 100 messages, which caps throughput near
-                    // 1000 per second.
-                    LogStatuses(e, 100);
+                    // 1000 per second. A done message queued since the check above may be among
+                    // them, and ends the worker as well.
+                    if (LogStatuses(e, 100))
+                    {
+                        e.Cancel = true;
+                        return;
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -115,7 +121,8 @@ namespace VppMigrationTool.Util
             }
         }
 
-        private void LogStatuses(DoWorkEventArgs e, int takeCount)
+        /// <returns>Whether a done message was among those written.</returns>
+        private bool LogStatuses(DoWorkEventArgs e, int takeCount)
         {
             var statusList = new List<StatusEventArgs>();
             StatusEventArgs status;
@@ -131,6 +138,7 @@ namespace VppMigrationTool.Util
             SynchronizationContext.Post(UpdateUI, statusList);
             // Argument is the file name passed to RunWorkerAsync.
             SaveToFile(e.Argument.ToString(), statusList);
+            return statusList.Any(s => s.IsDone);
         }
 
         private void SaveToFile(string fileName, IEnumerable<StatusEventArgs> statusEventArgs)

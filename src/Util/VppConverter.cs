@@ -227,10 +227,11 @@ END";
                                         ownerAsResourceable = readOnly.CreateWritableClone() as IResourceable;
                                     }
 
-                                    // The asset folder is created without an ACL and owned by the
-                                    // page's GUID. An owner whose asset folder already exists
-                                    // reuses it by its segment.
-                                    var assetContentFolder = CreateSubFolder<ContentAssetFolder>(SiteDefinition.Current.ContentAssetsRoot, owner.Name, null, owner.ContentGuid);
+                                    // The asset folder is created without an ACL, owned by and named
+                                    // after the page's GUID, so pages of the same name get a folder
+                                    // each. An owner whose asset folder already exists reuses it by
+                                    // its segment.
+                                    var assetContentFolder = CreateSubFolder<ContentAssetFolder>(SiteDefinition.Current.ContentAssetsRoot, owner.ContentGuid.ToString(), null, owner.ContentGuid);
                                     ownerAsResourceable.ContentAssetsID = assetContentFolder.ContentGuid;
                                     _contentRepository.Save(ownerAsResourceable as IContent, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation | SaveAction.Publish, AccessLevel.NoAccess);
 
@@ -481,7 +482,7 @@ END";
             fileData.Name = srcFile.Name;
 
             // The source GUID is reused only when KeepIdentity is set. Otherwise the content gets
-            // a new GUID, and the existence check done earlier still used the source GUID.
+            // a new GUID, and the existence check done earlier used the GUID found by its path.
             if (_converterContext.KeepIdentity && fileId != Guid.Empty)
             {
                 fileData.ContentGuid = fileId;
@@ -504,11 +505,16 @@ END";
 
         /// <summary>
         /// The GUID is looked up in order: a versioning file's own Guid, then the provider's
-        /// resolver, then a walk along the path through the already created content. Guid.Empty
-        /// means none of these found it.
+        /// resolver, then a walk along the path through the already created content. Without
+        /// KeepIdentity no content carries the file's own GUID, so only the walk is taken.
+        /// Guid.Empty means none of these found it.
         /// </summary>
         private Guid GetFileGuid(UnifiedFile srcFile)
         {
+            if (!_converterContext.KeepIdentity)
+            {
+                return GetFileGuidByFilePath(srcFile);
+            }
             IVersioningFile versionedFile;
             if (srcFile.TryAsVersioningFile(out versionedFile))
             {
@@ -556,6 +562,12 @@ END";
                 // starts at 1.
                 startingIndex = 1;
             }
+            else if (_converterContext.CreateRootFolderPerVpp)
+            {
+                // The walk then starts at the provider's own folder, which CreateRootFolder names
+                // after the provider's root directory.
+                pathParts = new[] { srcFile.Provider.GetDirectory(srcFile.Provider.VirtualPathRoot).Name }.Concat(pathParts).ToArray();
+            }
             for (int i = startingIndex; i < pathParts.Length; i++)
             {
                 result = _contentRepository.GetBySegment(root, UrlSegment.GetUrlFriendlySegment(pathParts[i]), NullLanguageSelector.Instance);
@@ -591,7 +603,7 @@ END";
             }
             if (_converterContext.StatusEventHandler != null)
             {
-                _converterContext.StatusEventHandler(new StatusEventArgs(State.Error, e.Message, _converterContext.ConvertedItemInfo) 
+                _converterContext.StatusEventHandler(new StatusEventArgs(State.Error, e.Message, _converterContext.ConvertedItemInfo.Copy()) 
                 { StackTrace = e.StackTrace });
             }
             if (!continueOnError)
