@@ -48,7 +48,7 @@ namespace VppMigrationTool.Util
                 }
                 catch (Exception e)
                 {
-                    HandleExcpetion(e);
+                    HandleException(e);
                 }
             }
         }

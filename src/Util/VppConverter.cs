@@ -122,7 +122,7 @@ END";
             catch (Exception e)
             {
                 // unhandled exception
-                HandleExcpetion(e, true);
+                HandleException(e, true);
             }
             finally
             {
@@ -287,7 +287,7 @@ END";
             {
                 _converterContext.ConvertedItemInfo.ProviderStatus.AddOrUpdate(provider.ProviderName, false, (s, b) => false);
 
-                HandleExcpetion(e);
+                HandleException(e);
             }
         }
 
@@ -352,7 +352,7 @@ END";
             }
             catch (Exception e)
             {
-                HandleExcpetion(e);
+                HandleException(e);
             }
             return null;
         }
@@ -420,7 +420,7 @@ END";
             }
             catch (Exception e)
             {
-                HandleExcpetion(e);
+                HandleException(e);
             }
         }
 
@@ -586,12 +586,12 @@ END";
             return Guid.Empty;
         }
 
-        protected virtual void HandleExcpetion(Exception e)
+        protected virtual void HandleException(Exception e)
         {
-            HandleExcpetion(e, _converterContext.ContinueOnError);
+            HandleException(e, _converterContext.ContinueOnError);
         }
 
-        protected virtual void HandleExcpetion(Exception e, bool continueOnError)
+        protected virtual void HandleException(Exception e, bool continueOnError)
         {
             // Any error, even one that is allowed to continue, sets the stop flag; StopProcessing
             // still honours ContinueOnError.
@@ -645,7 +645,7 @@ END";
             }
             // The summary dictionary is copied before it is enumerated. Only public instance
             // properties whose names match a summary key are set, and a value of the wrong type
-            // raises an error that goes to HandleExcpetion.
+            // raises an error that goes to HandleException.
             var keys = new Hashtable(srcFile.Summary.Dictionary);
             foreach (DictionaryEntry key in keys)
             {
@@ -663,7 +663,7 @@ END";
                     }
                     catch (Exception e)
                     {
-                        HandleExcpetion(e);
+                        HandleException(e);
                     }
                 }
             }
