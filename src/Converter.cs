@@ -127,7 +127,7 @@ namespace VppMigrationTool
                 status_txt.Clear();
 
                 vpps_lbx.Items.AddRange(this.RuntimeProxyWrapper.GetSiteProxy().GetVppNames().ToArray());
-                regFileData_lbx.Items.AddRange(this.RuntimeProxyWrapper.GetSiteProxy().GetRegiteredFileData().ToArray());
+                regFileData_lbx.Items.AddRange(this.RuntimeProxyWrapper.GetSiteProxy().GetRegisteredFileData().ToArray());
 
                 if (vpps_lbx.Items.Count == 0)
                 {

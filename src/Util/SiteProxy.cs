@@ -55,7 +55,7 @@ namespace VppMigrationTool.Util
         }
 
         /// <summary>The names of the site's media content types.</summary>
-        public string[] GetRegiteredFileData()
+        public string[] GetRegisteredFileData()
         {
             return ServiceLocator.Current.GetInstance<IContentTypeRepository>().List()
                 .Where(t => typeof(MediaData).IsAssignableFrom(t.ModelType)).Select(t => t.Name).ToArray();

@@ -45,7 +45,7 @@ END";
         private ConverterContext _converterContext;
         private IContentRepository _contentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
         private ContentMediaResolver _contentMediaResolver = ServiceLocator.Current.GetInstance<ContentMediaResolver>();
-        private IContentTypeRepository _contenttypeRepository = ServiceLocator.Current.GetInstance<IContentTypeRepository>();
+        private IContentTypeRepository _contentTypeRepository = ServiceLocator.Current.GetInstance<IContentTypeRepository>();
         private BlobFactory _blobFactory = ServiceLocator.Current.GetInstance<BlobFactory>();
         private bool _stopProcessing = false; // used when multi threaded processing with non-stop errors
         public int MaxDegreeOfParallelism = 1;
@@ -478,7 +478,7 @@ END";
 
         private MediaData CreateContent(UnifiedFile srcFile, ContentFolder targetDir, Type typeOfFileData, Guid fileId, MediaData fileData)
         {
-            fileData = _contentRepository.GetDefault<IContent>(targetDir.ContentLink, _contenttypeRepository.Load(typeOfFileData).ID, NullLanguageSelector.Instance) as MediaData;
+            fileData = _contentRepository.GetDefault<IContent>(targetDir.ContentLink, _contentTypeRepository.Load(typeOfFileData).ID, NullLanguageSelector.Instance) as MediaData;
             fileData.Name = srcFile.Name;
 
             // The source GUID is reused only when KeepIdentity is set. Otherwise the content gets
