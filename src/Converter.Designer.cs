@@ -43,7 +43,7 @@ namespace VppMigrationTool
             this.label3 = new System.Windows.Forms.Label();
             this.groupBox1 = new System.Windows.Forms.GroupBox();
             this.rootFolder_cbox = new System.Windows.Forms.CheckBox();
-            this.runParallel_checkBok = new System.Windows.Forms.CheckBox();
+            this.runParallel_checkBox = new System.Windows.Forms.CheckBox();
             this.browseFolder = new System.Windows.Forms.Button();
             this.folderBrowserDialog1 = new System.Windows.Forms.FolderBrowserDialog();
             this.vpps_lbx = new System.Windows.Forms.CheckedListBox();
@@ -162,7 +162,7 @@ namespace VppMigrationTool
             this.connectToSite_btn.TabIndex = 13;
             this.connectToSite_btn.Text = "Connect";
             this.connectToSite_btn.UseVisualStyleBackColor = true;
-            this.connectToSite_btn.Click += new System.EventHandler(this.sitemap_btn_Click);
+            this.connectToSite_btn.Click += new System.EventHandler(this.connectToSite_btn_Click);
             // 
             // label3
             // 
@@ -176,7 +176,7 @@ namespace VppMigrationTool
             // groupBox1
             // 
             this.groupBox1.Controls.Add(this.rootFolder_cbox);
-            this.groupBox1.Controls.Add(this.runParallel_checkBok);
+            this.groupBox1.Controls.Add(this.runParallel_checkBox);
             this.groupBox1.Controls.Add(this.keepIdentity_cbx);
             this.groupBox1.Controls.Add(this.keepSummary_cbx);
             this.groupBox1.Controls.Add(this.continueOnError_cbx);
@@ -198,17 +198,17 @@ namespace VppMigrationTool
             this.rootFolder_cbox.Text = "Create a subfolder for each Virtual Path Provider";
             this.rootFolder_cbox.UseVisualStyleBackColor = true;
             // 
-            // runParallel_checkBok
+            // runParallel_checkBox
             // 
-            this.runParallel_checkBok.AutoSize = true;
-            this.runParallel_checkBok.Checked = true;
-            this.runParallel_checkBok.CheckState = System.Windows.Forms.CheckState.Checked;
-            this.runParallel_checkBok.Location = new System.Drawing.Point(30, 110);
-            this.runParallel_checkBok.Name = "runParallel_checkBok";
-            this.runParallel_checkBok.Size = new System.Drawing.Size(121, 17);
-            this.runParallel_checkBok.TabIndex = 13;
-            this.runParallel_checkBok.Text = "Use multiple threads";
-            this.runParallel_checkBok.UseVisualStyleBackColor = true;
+            this.runParallel_checkBox.AutoSize = true;
+            this.runParallel_checkBox.Checked = true;
+            this.runParallel_checkBox.CheckState = System.Windows.Forms.CheckState.Checked;
+            this.runParallel_checkBox.Location = new System.Drawing.Point(30, 110);
+            this.runParallel_checkBox.Name = "runParallel_checkBox";
+            this.runParallel_checkBox.Size = new System.Drawing.Size(121, 17);
+            this.runParallel_checkBox.TabIndex = 13;
+            this.runParallel_checkBox.Text = "Use multiple threads";
+            this.runParallel_checkBox.UseVisualStyleBackColor = true;
             // 
             // browseFolder
             // 
@@ -291,7 +291,7 @@ namespace VppMigrationTool
         private System.Windows.Forms.FolderBrowserDialog folderBrowserDialog1;
         private System.Windows.Forms.CheckedListBox vpps_lbx;
         private System.Windows.Forms.ProgressBar progressBar1;
-        private System.Windows.Forms.CheckBox runParallel_checkBok;
+        private System.Windows.Forms.CheckBox runParallel_checkBox;
         private System.Windows.Forms.CheckBox rootFolder_cbox;
     }
 }

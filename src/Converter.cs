@@ -96,7 +96,7 @@ namespace VppMigrationTool
             
         }
 
-        private void sitemap_btn_Click(object sender, EventArgs e)
+        private void connectToSite_btn_Click(object sender, EventArgs e)
         {
             FillSiteData();
         }
@@ -210,7 +210,7 @@ namespace VppMigrationTool
                                                         KeepIdentity = keepIdentity_cbx.Checked,
                                                         KeepSummary = keepSummary_cbx.Checked,
                                                         ContinueOnError = continueOnError_cbx.Checked,
-                                                        RunParallel = runParallel_checkBok.Checked,
+                                                        RunParallel = runParallel_checkBox.Checked,
                                                         CreateRootFolderPerVpp = rootFolder_cbox.Checked,
                                                         ConvertedItemInfo = new ConvertedItemInfo(providerNames)
                                                     };
