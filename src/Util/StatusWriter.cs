@@ -60,8 +60,6 @@ namespace VppMigrationTool.Util
             {
                 if (Converter.BGThread == null)
                 {
-                    string fileName = Path.GetTempPath();
-
                     Converter.BGThread = new BackgroundWorker();
                     Converter.BGThread.DoWork += new DoWorkEventHandler(bkgThread_DoWork);
                     Converter.BGThread.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BGThread_RunWorkerCompleted);
@@ -69,7 +67,7 @@ namespace VppMigrationTool.Util
                     var now = DateTime.Now;
                     // Date parts are not zero-padded, so 9:05:07 contributes "957". The name has no
                     // folder, so it resolves against the current directory.
-                    fileName = String.Format("MigratingVPP{0}{1}{2}{3}{4}{5}.log", now.Year.ToString(), now.Month.ToString(), now.Day.ToString(), now.Hour.ToString(), now.Minute.ToString(), now.Second.ToString());
+                    string fileName = String.Format("MigratingVPP{0}{1}{2}{3}{4}{5}.log", now.Year.ToString(), now.Month.ToString(), now.Day.ToString(), now.Hour.ToString(), now.Minute.ToString(), now.Second.ToString());
                     if (!Converter.BGThread.IsBusy)
                         Converter.BGThread.RunWorkerAsync(fileName);
                 }
@@ -208,7 +206,7 @@ namespace VppMigrationTool.Util
         {
             var statusEventArgs = state as IEnumerable<StatusEventArgs>;
 
-            if (ShowLog == true)
+            if (ShowLog)
             {
                 // Build message from all incoming messages
                 StringBuilder stringBuilder = new StringBuilder();

@@ -326,12 +326,12 @@ END";
             try
             {
                 var segment = UrlSegment.GetUrlFriendlySegment(folderName);
-                var folder = _contentRepository.GetBySegment(parentReference, UrlSegment.GetUrlFriendlySegment(folderName), NullLanguageSelector.Instance) as ContentFolder;
+                var folder = _contentRepository.GetBySegment(parentReference, segment, NullLanguageSelector.Instance) as ContentFolder;
     
                 if (folder == null)
                 {
                     HandleInfo(string.Format("Creating folder {0} in [{1}]", folderName, parentReference.ToString()));
-                    folder = (ContentFolder) _contentRepository.GetDefault<T>(parentReference, NullLanguageSelector.Instance);
+                    folder = _contentRepository.GetDefault<T>(parentReference, NullLanguageSelector.Instance);
                     folder.Name = folderName;
                     // An empty ownerGuid means the folder has no owner. A non-empty one requires T
                     // to be an IContentAsset, or the cast throws.
@@ -414,7 +414,7 @@ END";
 
                 HandleSummary(srcFile, fileData, typeOfFileData);
 
-                _contentRepository.Save((IContent)fileData, SaveAction.Publish | SaveAction.SkipValidation, AccessLevel.NoAccess);
+                _contentRepository.Save(fileData, SaveAction.Publish | SaveAction.SkipValidation, AccessLevel.NoAccess);
 
                 LogMigratedVppFileToDatabase(srcFile, fileData);
             }
