@@ -173,9 +173,9 @@ END";
             // that single entry.
             if (sourceRoot.ACL != null && sourceRoot.ACL.Entries.Count() == 1 && sourceRoot.ACL.Entries.Single().Name == EveryoneRole.RoleName)
             {
-                var copySourceRoot = sourceRoot.ACL.CreateWritableClone();
-                copySourceRoot.IsInherited = true;
-                return CreateSubFolder<ContentFolder>(destinationFolder.ContentLink, sourceRoot.Name, copySourceRoot, Guid.Empty);
+                var inheritedAcl = sourceRoot.ACL.CreateWritableClone();
+                inheritedAcl.IsInherited = true;
+                return CreateSubFolder<ContentFolder>(destinationFolder.ContentLink, sourceRoot.Name, inheritedAcl, Guid.Empty);
             }
             return CreateSubFolder<ContentFolder>(destinationFolder.ContentLink, sourceRoot.Name, sourceRoot.ACL, Guid.Empty);
         }
@@ -273,7 +273,7 @@ END";
         /// (false) before the error is reported, and the error is rethrown only when
         /// ContinueOnError is off.
         /// </summary>
-        private void ExecuteWithHandleException(VirtualPathUnifiedProvider provider, Action a)
+        private void ExecuteWithHandleException(VirtualPathUnifiedProvider provider, Action action)
         {
             try
             {
@@ -281,7 +281,7 @@ END";
                 {
                     return;
                 }
-                a();
+                action();
             }
             catch (Exception e)
             {
@@ -686,11 +686,11 @@ END";
 
         protected virtual string GetRootName(VirtualPathUnifiedProvider sourceProvider)
         {
-            var sr = new List<string>();
-            sr.AddRange(sourceProvider.VirtualPathRoot.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries));
+            var segments = new List<string>();
+            segments.AddRange(sourceProvider.VirtualPathRoot.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries));
             // This returns the first non-empty segment of the virtual root. A root made only of
             // slashes leaves the list empty and throws.
-            return sr[0];
+            return segments[0];
         }
         /// <summary>
         /// Names are matched case-insensitively among the unified providers. Returns null when no
